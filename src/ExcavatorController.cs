@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace VehicleDynamics.AGX
+{
+    public class ExcavatorController : MonoBehaviour
+    {
+    }
+}

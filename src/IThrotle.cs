@@ -1,0 +1,7 @@
+namespace VehicleDynamics
+{
+    public interface IThrotle
+    {
+        float NormalizedThrotle { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace VehicleDynamics
+{
+    public interface IXEBrakes
+    {
+        bool ParkingBrake { get; }
+        float NormalizedBrake { get; }
+    }
+}

@@ -356,6 +356,8 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
 
     public void SetTracksDirectionAndClutch(float leftValue, float rightValue)
     {
+        SetGearDirectionTracks(leftValue, rightValue);
+        SetClutch(leftValue, rightValue);
     }
 
     /// <summary>

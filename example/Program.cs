@@ -83,8 +83,8 @@ public static class Program
             }
             float[] numbers = new float[words.Length - 1];
             bool parsed = words.Skip(1).Select((word, i) => float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i])).All(ok => ok);
-            string command = words[0] + " " + numbers.Length;
-            switch (parsed ? command : words[0] + " " + string.Join(" ", words.Skip(1)))
+            // A command with numbers is told by how many follow it ("brakes 2"), one with words as written ("lever F").
+            switch (parsed ? words[0] + " " + numbers.Length : string.Join(" ", words))
             {
                 case "engine on": driveTrain.StartEngine(true); break;
                 case "engine off": driveTrain.StartEngine(false); break;
@@ -124,7 +124,7 @@ public static class Program
             return motor.enable ? motor.forceRange.upper : 0;
         };
         return string.Format(CultureInfo.InvariantCulture,
-            "tracks {0}/{1} gears {2:0. clutches {4}/{5} brakes {6}/{7} engine {8} throttle {9:0.##} rpm {10:0} speed {11} km/h anim {12}/{13} turning {14} steer {15}",
+            "tracks {0}/{1} gears {2:0.###}/{3:0.###} clutches {4}/{5} brakes {6}/{7} engine {8} throttle {9:0.##} rpm {10:0} speed {11} km/h anim {12}/{13} turning {14} steer {15}",
             driveTrain.LeftTrackInput, driveTrain.RightTrackInput, ratio("_leftGears"), ratio("_rightGears"),
             clutch("_leftClutch"), clutch("_rightClutch"), brake("_lefttBrakeHinges"), brake("_rightBrakeHinges"),
             driveTrain.IsEngineStarted() ? "on" : "off", Field<CombustionEngine>(driveTrain, "_combustionEngine").throttle,

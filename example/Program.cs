@@ -73,6 +73,8 @@ public static class Program
         DozerDriveTrain driveTrain = CreateDozer();
         GameObject dozer = driveTrain.gameObject;
         XEBrakes brakes = dozer.GetComponent<XEBrakes>();
+        DozerGearBox gearBox = dozer.GetComponent<DozerGearBox>();
+        RabbitTurtleComponent rabbitTurtle = dozer.GetComponent<RabbitTurtleComponent>();
         string line;
         while ((line = Console.ReadLine()) != null)
         {
@@ -88,13 +90,13 @@ public static class Program
             {
                 case "engine on": driveTrain.StartEngine(true); break;
                 case "engine off": driveTrain.StartEngine(false); break;
-                case "lever F": dozer.GetComponent<DozerGearBox>().leverGear = XEGearBox.LeverGears.F; break;
-                case "lever N": dozer.GetComponent<DozerGearBox>().leverGear = XEGearBox.LeverGears.N; break;
-                case "lever R": dozer.GetComponent<DozerGearBox>().leverGear = XEGearBox.LeverGears.R; break;
+                case "lever F": gearBox.leverGear = XEGearBox.LeverGears.F; break;
+                case "lever N": gearBox.leverGear = XEGearBox.LeverGears.N; break;
+                case "lever R": gearBox.leverGear = XEGearBox.LeverGears.R; break;
                 case "park on": brakes.ParkingBrake = true; break;
                 case "park off": brakes.ParkingBrake = false; break;
-                case "rabbit on": dozer.GetComponent<RabbitTurtleComponent>().IsRabbitModeActive = true; break;
-                case "rabbit off": dozer.GetComponent<RabbitTurtleComponent>().IsRabbitModeActive = false; break;
+                case "rabbit on": rabbitTurtle.IsRabbitModeActive = true; break;
+                case "rabbit off": rabbitTurtle.IsRabbitModeActive = false; break;
                 case "steer 1": driveTrain.NormalizedSidewaysInput = numbers[0]; break;
                 case "throttle 1": driveTrain.NormalizedThrotle = numbers[0]; break;
                 case "brake 1": brakes.NormalizedBrake = numbers[0]; break;

@@ -264,6 +264,10 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
     void ResetDriveTrain()
     {
         GetSimulation().remove(_powerLine);
+        foreach (var hinge in _lefttBrakeHinges)
+            GetSimulation().remove(hinge);
+        foreach (var hinge in _rightBrakeHinges)
+            GetSimulation().remove(hinge);
         _combustionEngine.Dispose();
         initialized = false;
     }

@@ -190,8 +190,10 @@ public class DozerDriveTrainTests
     {
         DozerDriveTrain dozer = Program.CreateDozer();
         PowerLine old = Program.Field<PowerLine>(dozer, "_powerLine");
+        agx.Hinge[] oldBrakes = Program.Field<agx.Hinge[]>(dozer, "_lefttBrakeHinges").Concat(Program.Field<agx.Hinge[]>(dozer, "_rightBrakeHinges")).ToArray();
         dozer.OnStartSpawn();
         Assert.DoesNotContain(old, ScriptComponent.GetSimulation().contents);
+        Assert.Empty(oldBrakes.Intersect(ScriptComponent.GetSimulation().contents));
         dozer.OnFinishSpawn();
         PowerLine respawned = Program.Field<PowerLine>(dozer, "_powerLine");
         Assert.Contains(respawned, ScriptComponent.GetSimulation().contents);

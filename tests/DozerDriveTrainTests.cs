@@ -51,6 +51,11 @@ public class DozerDriveTrainTests
         }
     }
 
+    private static agx.Hinge[] BrakeHinges(DozerDriveTrain dozer)
+    {
+        return Program.Field<agx.Hinge[]>(dozer, "_lefttBrakeHinges").Concat(Program.Field<agx.Hinge[]>(dozer, "_rightBrakeHinges")).ToArray();
+    }
+
     private static Unit Follow(Unit unit, params Type[] types)
     {
         foreach (Type type in types)
@@ -77,7 +82,7 @@ public class DozerDriveTrainTests
             Assert.Equal(Program.Field<AGXUnity.Constraint[]>(dozer, side + "Wheels").Select(wheel => wheel.Native),
                 sideDifferential.outputs.Select(shaft => ((RotationalActuator)Follow(shaft, typeof(Gear), typeof(Shaft), typeof(RotationalActuator))).hinge));
         }
-        Assert.Subset(ScriptComponent.GetSimulation().contents.ToHashSet(), Program.Field<agx.Hinge[]>(dozer, "_lefttBrakeHinges").Concat(Program.Field<agx.Hinge[]>(dozer, "_rightBrakeHinges")).ToHashSet<object>());
+        Assert.Subset(ScriptComponent.GetSimulation().contents.ToHashSet(), BrakeHinges(dozer).ToHashSet<object>());
         AssertBrakes(dozer, FullBrake, FullBrake);
         Assert.Equal(38000, dozer.mass);
     }
@@ -190,7 +195,7 @@ public class DozerDriveTrainTests
     {
         DozerDriveTrain dozer = Program.CreateDozer();
         PowerLine old = Program.Field<PowerLine>(dozer, "_powerLine");
-        agx.Hinge[] oldBrakes = Program.Field<agx.Hinge[]>(dozer, "_lefttBrakeHinges").Concat(Program.Field<agx.Hinge[]>(dozer, "_rightBrakeHinges")).ToArray();
+        agx.Hinge[] oldBrakes = BrakeHinges(dozer);
         dozer.OnStartSpawn();
         Assert.DoesNotContain(old, ScriptComponent.GetSimulation().contents);
         Assert.Empty(oldBrakes.Intersect(ScriptComponent.GetSimulation().contents));

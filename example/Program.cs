@@ -128,7 +128,7 @@ public static class Program
         return string.Format(CultureInfo.InvariantCulture,
             "tracks {0}/{1} gears {2:0.###}/{3:0.###} clutches {4}/{5} brakes {6}/{7} engine {8} throttle {9:0.##} rpm {10:0} speed {11} km/h anim {12}/{13} turning {14} steer {15}",
             driveTrain.LeftTrackInput, driveTrain.RightTrackInput, ratio("_leftGears"), ratio("_rightGears"),
-            clutch("_leftClutch"), clutch("_rightClutch"), brake("_lefttBrakeHinges"), brake("_rightBrakeHinges"),
+            clutch("_leftClutch"), clutch("_rightClutch"), brake("_leftBrakeHinges"), brake("_rightBrakeHinges"),
             driveTrain.IsEngineStarted() ? "on" : "off", Field<CombustionEngine>(driveTrain, "_combustionEngine").throttle,
             driveTrain.customRPM, driveTrain.GetCurrentSpeed(), driveTrain.leftTrackAnim.GetFloat("Speed"),
             driveTrain.rightTrackAnim.GetFloat("Speed"), dozer.GetComponent<DozerGearBox>().isTurning,

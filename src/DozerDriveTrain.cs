@@ -68,7 +68,7 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
     private Gear[] _leftGears;
     private Gear[] _rightGears;
 
-    private agx.Hinge[] _lefttBrakeHinges;
+    private agx.Hinge[] _leftBrakeHinges;
     private agx.Hinge[] _rightBrakeHinges;
     private agxDriveTrain.Differential _leftDifferential;
     private agxDriveTrain.Differential _rightDifferential;
@@ -210,12 +210,12 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
 
         #region Connecting Actuator and Brake to PowerLine Part 1
 
-        (_leftGears[0], _lefttBrakeHinges[0]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft1);
-        (_leftGears[1], _lefttBrakeHinges[1]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft2);
-        (_leftGears[2], _lefttBrakeHinges[2]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft3);
-        (_leftGears[3], _lefttBrakeHinges[3]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft4);
-        (_leftGears[4], _lefttBrakeHinges[4]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft5);
-        (_leftGears[5], _lefttBrakeHinges[5]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft6);
+        (_leftGears[0], _leftBrakeHinges[0]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft1);
+        (_leftGears[1], _leftBrakeHinges[1]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft2);
+        (_leftGears[2], _leftBrakeHinges[2]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft3);
+        (_leftGears[3], _leftBrakeHinges[3]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft4);
+        (_leftGears[4], _leftBrakeHinges[4]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft5);
+        (_leftGears[5], _leftBrakeHinges[5]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft6);
 
         (_rightGears[0], _rightBrakeHinges[0]) = CreateSideDriveTrainN(_rightDifferential, actuatorRight1);
         (_rightGears[1], _rightBrakeHinges[1]) = CreateSideDriveTrainN(_rightDifferential, actuatorRight2);
@@ -264,7 +264,7 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
     void ResetDriveTrain()
     {
         GetSimulation().remove(_powerLine);
-        foreach (var hinge in _lefttBrakeHinges)
+        foreach (var hinge in _leftBrakeHinges)
             GetSimulation().remove(hinge);
         foreach (var hinge in _rightBrakeHinges)
             GetSimulation().remove(hinge);
@@ -276,7 +276,7 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
     {
         _leftGears = new Gear[6];
         _rightGears = new Gear[6];
-        _lefttBrakeHinges = new agx.Hinge[6];
+        _leftBrakeHinges = new agx.Hinge[6];
         _rightBrakeHinges = new agx.Hinge[6];
     }
 
@@ -298,7 +298,7 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
         brakeValue = value;
         bool enable = brakeValue > 0f || this._brakes.ParkingBrake;
         double brakeForce = (this._brakes.ParkingBrake ? 2.0f : brakeValue) * 1.05E+6f;
-        foreach (var hinge in _lefttBrakeHinges)
+        foreach (var hinge in _leftBrakeHinges)
         {
             hinge.getMotor1D().setEnable(enable);
             hinge.getMotor1D().setSpeed(0);
@@ -324,7 +324,7 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
         float brakeForceLeft = left * 1.05E+6f;
         float brakeForceRight = right * 1.05E+6f;
 
-        foreach (var hinge in _lefttBrakeHinges)
+        foreach (var hinge in _leftBrakeHinges)
         {
             hinge.getMotor1D().setEnable(left > 0f);
             hinge.getMotor1D().setSpeed(0);

@@ -44,7 +44,7 @@ public class DozerDriveTrainTests
 
     private static void AssertBrakes(DozerDriveTrain dozer, double left, double right)
     {
-        foreach ((string side, double force) in new[] { ("_lefttBrakeHinges", left), ("_rightBrakeHinges", right) })
+        foreach ((string side, double force) in new[] { ("_leftBrakeHinges", left), ("_rightBrakeHinges", right) })
         {
             Assert.All(Program.Field<agx.Hinge[]>(dozer, side).Select(hinge => hinge.getMotor1D()), motor =>
                 Assert.Equal((force > 0, Math.Round(force)), (motor.enable, Math.Round(motor.forceRange.upper))));
@@ -53,7 +53,7 @@ public class DozerDriveTrainTests
 
     private static agx.Hinge[] BrakeHinges(DozerDriveTrain dozer)
     {
-        return Program.Field<agx.Hinge[]>(dozer, "_lefttBrakeHinges").Concat(Program.Field<agx.Hinge[]>(dozer, "_rightBrakeHinges")).ToArray();
+        return Program.Field<agx.Hinge[]>(dozer, "_leftBrakeHinges").Concat(Program.Field<agx.Hinge[]>(dozer, "_rightBrakeHinges")).ToArray();
     }
 
     private static Unit Follow(Unit unit, params Type[] types)

@@ -175,9 +175,9 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
         Shaft axleLeft = new agxDriveTrain.Shaft();
 
 
-        Shaft leftDiffLeftShaft = new agxDriveTrain.Shaft();
+        Shaft leftClutchOut = new agxDriveTrain.Shaft();
 
-        Shaft rightDiffLeftShaft = new agxDriveTrain.Shaft();
+        Shaft rightClutchOut = new agxDriveTrain.Shaft();
         #endregion
 
         #region Connecting the PowerLine
@@ -198,13 +198,13 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
 
 
         axleLeft.connect(_leftClutch);
-        _leftClutch.connect(leftDiffLeftShaft);
-        leftDiffLeftShaft.connect(_leftDifferential);
+        _leftClutch.connect(leftClutchOut);
+        leftClutchOut.connect(_leftDifferential);
 
 
         axleRight.connect(_rightClutch);
-        _rightClutch.connect(rightDiffLeftShaft);
-        rightDiffLeftShaft.connect(_rightDifferential);
+        _rightClutch.connect(rightClutchOut);
+        rightClutchOut.connect(_rightDifferential);
 
         #endregion
 
@@ -380,9 +380,9 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
 
     private (agxDriveTrain.Gear, DryClutch, agx.Hinge) CreateSideDriveTrain(Differential differential, agxPowerLine.RotationalActuator actuator)
     {
-        agxDriveTrain.Shaft leftSide_1 = new agxDriveTrain.Shaft();
-        agxDriveTrain.Shaft leftSide_2 = new agxDriveTrain.Shaft();
-        agxDriveTrain.Shaft leftSide_3 = new agxDriveTrain.Shaft();
+        agxDriveTrain.Shaft differentialOut = new agxDriveTrain.Shaft();
+        agxDriveTrain.Shaft gearOut = new agxDriveTrain.Shaft();
+        agxDriveTrain.Shaft clutchOut = new agxDriveTrain.Shaft();
 
         agxDriveTrain.Gear gear = new agxDriveTrain.Gear();
         gear.setGearRatio(1);
@@ -395,21 +395,21 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
         clutch.setLock(true);
 
 
-        differential.connect(leftSide_1);
+        differential.connect(differentialOut);
 
-        leftSide_1.connect(clutch);
-        clutch.connect(leftSide_3);
+        differentialOut.connect(clutch);
+        clutch.connect(clutchOut);
 
-        leftSide_3.connect(gear);
-        gear.connect(leftSide_2);
-        leftSide_2.connect(actuator);
+        clutchOut.connect(gear);
+        gear.connect(gearOut);
+        gearOut.connect(actuator);
 
-        agx.Frame globalC = new agx.Frame();
+        agx.Frame brakeFrame = new agx.Frame();
 
-        agx.RigidBody body = leftSide_2.getRotationalDimension().getOrReserveBody();
+        agx.RigidBody body = gearOut.getRotationalDimension().getOrReserveBody();
 
-        globalC.setLocalRotate(new Quat(Vec3.Z_AXIS(), leftSide_2.getRotationalDimension().getWorldDirection()));
-        agx.Hinge brakeHinge = new agx.Hinge(body, globalC);
+        brakeFrame.setLocalRotate(new Quat(Vec3.Z_AXIS(), gearOut.getRotationalDimension().getWorldDirection()));
+        agx.Hinge brakeHinge = new agx.Hinge(body, brakeFrame);
         GetSimulation().add(brakeHinge);
 
         return (gear, clutch, brakeHinge);
@@ -417,24 +417,24 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
 
     private (agxDriveTrain.Gear, agx.Hinge) CreateSideDriveTrainN(Differential differential, agxPowerLine.RotationalActuator actuator)
     {
-        Shaft leftSide_1 = new Shaft();
-        Shaft leftSide_2 = new Shaft();
+        Shaft differentialOut = new Shaft();
+        Shaft gearOut = new Shaft();
 
         Gear gear = new Gear();
         gear.setGearRatio(1);
 
-        differential.connect(leftSide_1);
+        differential.connect(differentialOut);
 
-        leftSide_1.connect(gear);
-        gear.connect(leftSide_2);
-        leftSide_2.connect(actuator);
+        differentialOut.connect(gear);
+        gear.connect(gearOut);
+        gearOut.connect(actuator);
 
-        agx.Frame globalC = new agx.Frame();
+        agx.Frame brakeFrame = new agx.Frame();
 
-        agx.RigidBody body = leftSide_2.getRotationalDimension().getOrReserveBody();
+        agx.RigidBody body = gearOut.getRotationalDimension().getOrReserveBody();
 
-        globalC.setLocalRotate(new Quat(Vec3.Z_AXIS(), leftSide_2.getRotationalDimension().getWorldDirection()));
-        agx.Hinge brakeHinge = new agx.Hinge(body, globalC);
+        brakeFrame.setLocalRotate(new Quat(Vec3.Z_AXIS(), gearOut.getRotationalDimension().getWorldDirection()));
+        agx.Hinge brakeHinge = new agx.Hinge(body, brakeFrame);
         GetSimulation().add(brakeHinge);
 
         return (gear, brakeHinge);

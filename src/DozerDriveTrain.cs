@@ -348,7 +348,7 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
     }
     public override float GetCurrentSpeed()
     {
-        return (float)Mathf.Round(GetSpeedMeterPerSecond() * 3.6f * 10) / 10;
+        return Mathf.Round(GetSpeedMeterPerSecond() * 3.6f * 10) / 10;
     }
 
     public float GetSpeedMeterPerSecond()
@@ -577,8 +577,8 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
             steeringComponent.SelectSteerDirection(leftGearRange, rightGearRange);
         }
 
-        SetLeftClutch(leftGearRange != 0 ? true : false);
-        SetRightClutch(rightGearRange != 0 ? true : false);
+        SetLeftClutch(leftGearRange != 0);
+        SetRightClutch(rightGearRange != 0);
     }
 
     void SetThrottle()

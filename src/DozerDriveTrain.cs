@@ -149,7 +149,7 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
         _rightClutch.setManualMode(true);
         _rightClutch.setLock(true);
 
-        #region Test Actuator
+        #region Actuators
         RotationalActuator actuatorLeft1 = new agxPowerLine.RotationalActuator(leftWheels[0].GetInitialized<AGXUnity.Constraint>().Native.asHinge());
         RotationalActuator actuatorLeft2 = new agxPowerLine.RotationalActuator(leftWheels[1].GetInitialized<AGXUnity.Constraint>().Native.asHinge());
         RotationalActuator actuatorLeft3 = new agxPowerLine.RotationalActuator(leftWheels[2].GetInitialized<AGXUnity.Constraint>().Native.asHinge());
@@ -208,7 +208,7 @@ public class DozerDriveTrain : DriveTrainController, ITracksAGX, IThrotle
 
         #endregion
 
-        #region Connecting Actuator and Brake to PowerLine Part 1
+        #region Connecting Actuators and Brakes to PowerLine
 
         (_leftGears[0], _leftBrakeHinges[0]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft1);
         (_leftGears[1], _leftBrakeHinges[1]) = CreateSideDriveTrainN(_leftDifferential, actuatorLeft2);
